@@ -164,7 +164,7 @@ namespace SIMRegister
             {
                 // With no network the submit stops. On cellular data the user chooses between
                 // saving locally and uploading now. On WiFi the upload starts straight away.
-                if (SharedData.Instance.checkWifiConnection() == NETWORK_TYPE.NETWORK_NONE)
+                if (SharedData.Instance.checkWifiConnection() == NETWORK_TYPE.NETWORK_LOST)
                 {
                     showAlertWithContent(this.Resources.GetText(Resource.String.no_mobile_wifi_connection));
                     return;

@@ -40,6 +40,7 @@ namespace SIMRegister
         {
             base.OnCreate (savedInstanceState);
             SetContentView(Resource.Layout.activity_main);
+            StartActivity(typeof(PinEntry));
             // Get our button from the layout resource,
             // and attach an event to it
             Button btn_help = FindViewById<Button>(Resource.Id.btn_help);
@@ -263,14 +264,14 @@ namespace SIMRegister
         private void btnHelpClicked()
         {
             Intent webContentActivity = new Intent(this, typeof(LocalWebContent));
-            webContentActivity.PutExtra ("WebContentType", (int)WebContentType.HELP_CONTENT);
+            webContentActivity.PutExtra ("WebContentType", (int)LOCALWEBCONTENT_TYPE.WEB_TYPE_HELP);
             StartActivity(webContentActivity);
         }
 
         private void btnAboutClicked()
         {
             Intent webContentActivity = new Intent(this, typeof(LocalWebContent));
-            webContentActivity.PutExtra ("WebContentType", (int)WebContentType.ABOUT_CONTENT);
+            webContentActivity.PutExtra ("WebContentType", (int)LOCALWEBCONTENT_TYPE.WEB_TYPE_ABOUT);
             StartActivity(webContentActivity);
         }
 
