@@ -61,6 +61,26 @@ namespace SIMRegister.Tests
             return this;
         }
 
+        /// <summary>A first launch, storage allowed, signed in at the operator's button.</summary>
+        public static Phone SignedIn(Server server, string button = "btn_etl", string user = "etl_dealer", string password = "etl123")
+        {
+            var phone = new Phone(null, server.Api).Unlock();
+            phone.Do("allow", "tap " + button, "type editUsername " + user, "type editPass " + password, "tap buttonLogin");
+            return phone;
+        }
+
+        /// <summary>The three shots, SIM type new, the lens showing the number; ends on InputSimData.</summary>
+        public Phone ThreeShots(string number = "020 22345678", int idType = 1)
+        {
+            Do("tap btnRegSIM");
+            if (Screen.Contains("permission:")) Do("allow");
+            Do("tap radioNewSimColor", "lens " + Picture.Write(Storage, "sim.png", number), "tap button_take_picture",
+               "lens " + Picture.Write(Storage, "face.png", "FACE"), "tap button_take_picture", "pick idType_spinner " + idType, "tap button_take_picture");
+            return this;
+        }
+
+        public string PhotoFolder(string telco = "etl", string user = "etl_dealer") => Path.Combine(Storage, "files", "SIMRegister", telco, user);
+
         public void Dispose()
         {
             try { process.StandardInput.WriteLine("quit"); process.WaitForExit(10000); } catch (IOException) { }

@@ -4,13 +4,6 @@ namespace SIMRegister.Tests
 {
     public class SignInTests
     {
-        static Phone SignedIn(Server server, string button = "btn_etl", string user = "etl_dealer", string password = "etl123", string storage = null)
-        {
-            var phone = new Phone(storage, server.Api).Unlock();
-            phone.Do("allow", "tap " + button, "type editUsername " + user, "type editPass " + password, "tap buttonLogin");
-            return phone;
-        }
-
         [Fact]
         public void TheDealerSignsInWithTheRightPasswordOnly()
         {
@@ -34,7 +27,7 @@ namespace SIMRegister.Tests
         {
             using var server = new Server();
             string storage;
-            using (var phone = SignedIn(server))
+            using (var phone = Phone.SignedIn(server))
             {
                 storage = phone.Storage;
                 phone.Do("back", "tap btn_etl");
@@ -56,7 +49,7 @@ namespace SIMRegister.Tests
         public void EachOperatorKeepsItsOwnUserName()
         {
             using var server = new Server();
-            using var phone = SignedIn(server, "btn_unitel", "unitel_dealer", "unitel123");
+            using var phone = Phone.SignedIn(server, "btn_unitel", "unitel_dealer", "unitel123");
             Assert.Contains("ImageView choose_simtype image Unitel_logo_2017", phone.Screen);
             phone.Do("back", "tap btn_etl");
             Assert.Contains("EditText editUsername \"\" hint \"User name\"", phone.Screen);
@@ -71,7 +64,7 @@ namespace SIMRegister.Tests
         public void WithTheServerDownSignInEndsInAnAlert()
         {
             using var server = new Server();
-            using var phone = SignedIn(server);
+            using var phone = Phone.SignedIn(server);
             phone.Do("back");
             server.Stop();
             phone.Do("tap btn_etl");

@@ -284,7 +284,7 @@ namespace StandIn
                         ((Spinner)Find(words[1])).Pick(int.Parse(words[2]));
                         return null;
                     case "item" when words.Length == 3:
-                        ((ListView)Find(words[1])).Click(int.Parse(words[2]));
+                        ((ListView)Find(words[1])).ClickRow(int.Parse(words[2]));
                         return null;
                     case "dialog" when words.Length == 2:
                         AlertDialog dialog;

@@ -218,7 +218,7 @@ namespace Android.Widget
             return rows[position] = Adapter.GetView(position, convert, this);
         }
 
-        internal void Click(int position)
+        internal void ClickRow(int position)
         {
             var row = Row(position);
             ItemClick?.Invoke(this, new ItemClickEventArgs(this, row, position, Adapter.GetItemId(position)));
