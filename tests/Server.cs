@@ -11,6 +11,8 @@ namespace SIMRegister.Tests
     {
         Process process;
         public readonly int Port;
+        /// <summary>What the server printed: a line for each registration it stored.</summary>
+        public readonly System.Collections.Concurrent.ConcurrentQueue<string> Log = new System.Collections.Concurrent.ConcurrentQueue<string>();
         public string Api => "http://127.0.0.1:" + Port + "/simregister/api/";
 
         public Server()
@@ -29,6 +31,8 @@ namespace SIMRegister.Tests
             start.ArgumentList.Add("--urls");
             start.ArgumentList.Add("http://127.0.0.1:" + Port);
             process = Process.Start(start);
+            process.OutputDataReceived += (_, e) => { if (e.Data != null) Log.Enqueue(e.Data); };
+            process.BeginOutputReadLine();
             process.BeginErrorReadLine();
             for (int i = 0; i < 200; i++)
             {

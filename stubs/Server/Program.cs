@@ -33,6 +33,35 @@ api.MapPost("/check_auth", (HttpRequest request) =>
     return Results.Json(new { id = dealer != null && dealer.Telco == request.Headers["telco"] ? dealer.Id : 0 });
 });
 
+api.MapGet("/Sim/checkExist/{msisdn}", (string msisdn) =>
+{
+    Registration found;
+    lock (registrations) found = registrations.LastOrDefault(r => r.Msisdn == msisdn.Replace(" ", ""));
+    return Results.Text(found == null ? "" : $"{found.Firstname} {found.Lastname}, registered at {found.CreateTime:yyyy-MM-dd HH:mm:ss}");
+});
+
+api.MapPost("/Sim/{msisdn}", async (HttpRequest request) =>
+{
+    var dealer = Holder(request);
+    if (dealer == null) return Results.Unauthorized();
+    if (!request.HasFormContentType) return Results.BadRequest();
+    var form = await request.ReadFormAsync();
+    var fields = new[] { "msisdn", "lastname", "firstname", "source", "sim_type" };
+    var images = new[] { "sim_img", "subs_img", "id_img" };
+    if (fields.Any(f => string.IsNullOrEmpty(form[f])) || images.Any(i => form.Files[i] == null)) return Results.BadRequest();
+    var bytes = images.Select(i => { using var s = new MemoryStream(); form.Files[i].CopyTo(s); return s.ToArray(); }).ToArray();
+    var registration = new Registration(dealer, form["msisdn"], form["lastname"], form["firstname"], form["source"], form["sim_type"], DateTime.Now,
+        bytes[0], bytes[1], bytes[2]);
+    lock (registrations) registrations.Add(registration);
+    var described = images.Zip(bytes, (i, b) => $"{i} {b.Length} bytes{(b.Length > 2 && b[0] == 0xFF && b[1] == 0xD8 ? " JPEG" : "")}");
+    Console.WriteLine($"registered {registration.Msisdn} ({registration.Firstname} {registration.Lastname}, {registration.SimType}) for dealer {dealer.Id}: {string.Join(", ", described)}");
+    return Results.Json(new
+    {
+        msisdn = registration.Msisdn, lastname = registration.Lastname, firstname = registration.Firstname, source = registration.Source,
+        sim_type = registration.SimType, create_time = registration.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"), dealer = dealer.Id,
+    });
+});
+
 app.Run();
 
 record Registration(Dealer Dealer, string Msisdn, string Lastname, string Firstname, string Source, string SimType, DateTime CreateTime,
