@@ -6,6 +6,7 @@ using System.Text.Json;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Logging.ClearProviders();
+builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
 var app = builder.Build();
 
 var dealers = JsonSerializer.Deserialize<List<Dealer>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "dealers.json")),
@@ -31,6 +32,31 @@ api.MapPost("/check_auth", (HttpRequest request) =>
 {
     var dealer = Holder(request);
     return Results.Json(new { id = dealer != null && dealer.Telco == request.Headers["telco"] ? dealer.Id : 0 });
+});
+
+api.MapPost("/updatepass", (HttpRequest request) =>
+{
+    var dealer = Holder(request);
+    if (dealer == null) return Results.Unauthorized();
+    lock (dealer)
+    {
+        if (dealer.Password != request.Headers["old_pass"]) return Results.Json(new { id = 0 });
+        dealer.Password = request.Headers["new_pass"];
+    }
+    return Results.Json(new { id = dealer.Id });
+});
+
+api.MapGet("/Sim/getHistory", (HttpRequest request) =>
+{
+    var dealer = Holder(request);
+    int limit = int.TryParse(request.Headers["limit"], out var l) ? l : int.MaxValue;
+    List<Registration> own;
+    lock (registrations) own = registrations.Where(r => r.Dealer == dealer).Reverse().ToList();
+    return Results.Json(new
+    {
+        Sim = own.Take(limit).Select(r => new { lastname = r.Lastname, firstname = r.Firstname, msisdn = r.Msisdn, create_time = r.CreateTime.ToString("yyyy-MM-dd HH:mm:ss") }),
+        Total = own.Count,
+    });
 });
 
 api.MapGet("/Sim/checkExist/{msisdn}", (string msisdn) =>
