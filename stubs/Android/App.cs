@@ -58,8 +58,6 @@ namespace Android.App
 
         public void SetTitle(int titleId) => title = Device.GetString(titleId);
 
-        public override void StartActivity(Intent intent) => Device.Post(() => Device.Launch(intent));
-
         public void Finish()
         {
             if (IsFinishing) return;
@@ -98,9 +96,7 @@ namespace Android.App
 
     public class Dialog : Java.Lang.Object
     {
-        protected readonly Context context;
-
-        public Dialog(Context context) { this.context = context; }
+        public Dialog(Context context) { }
 
         public bool IsShowing => Device.Showing(this);
         public void Show() => Device.Show(this);

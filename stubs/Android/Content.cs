@@ -58,7 +58,7 @@ namespace Android.Content
         public AssetManager Assets { get; } = new AssetManager();
         public PackageManager PackageManager { get; } = new PackageManager();
 
-        public virtual void StartActivity(Intent intent) => Device.Post(() => Device.Launch(intent));
+        public void StartActivity(Intent intent) => Device.Post(() => Device.Launch(intent));
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));
 
         public Java.IO.File GetExternalFilesDir(string type)

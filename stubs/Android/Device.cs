@@ -257,8 +257,12 @@ namespace StandIn
         {
             var top = Top ?? throw new InvalidOperationException("no activity is open");
             int n = IdOf("Id", id);
-            return (n == 0 ? null : top.FindViewById(n)) ?? throw new InvalidOperationException("no view " + id + " on this screen");
+            var view = (n == 0 ? null : top.FindViewById(n)) ?? throw new InvalidOperationException("no view " + id + " on this screen");
+            return top.Views().Any(v => Shown(v, view)) ? view : throw new InvalidOperationException(id + " is not shown");
         }
+
+        static bool Shown(View root, View target) =>
+            root.Visibility == ViewStates.Visible && (root == target || root.ChildViews.Any(c => Shown(c, target)));
 
         static string Command(string line)
         {

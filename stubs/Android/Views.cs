@@ -137,14 +137,13 @@ namespace Android.Views
         internal sealed class SurfaceHolder : Java.Lang.Object, ISurfaceHolder
         {
             readonly List<ISurfaceHolderCallback> callbacks = new List<ISurfaceHolderCallback>();
-            Canvas canvas = new Canvas();
             internal string Frame;
 
             public Surface Surface { get; private set; }
             public void AddCallback(ISurfaceHolderCallback callback) => callbacks.Add(callback);
             public void SetType(SurfaceType type) { }
             public void SetFormat(Format format) { }
-            public Canvas LockCanvas() => canvas = new Canvas();
+            public Canvas LockCanvas() => new Canvas();
             public void UnlockCanvasAndPost(Canvas drawn) => Frame = drawn.Frame;
 
             internal void Create()
