@@ -122,8 +122,8 @@ namespace StandIn
             }
         }
 
-        /// <summary>Idle: nothing queued, nothing under way, and nothing has happened for a short while.</summary>
-        public static void WaitIdle(int quietMs = 150, int timeoutMs = 90000)
+        /// <summary>Idle: nothing queued, nothing under way, no work waiting for the thread pool, and nothing has happened for a short while.</summary>
+        public static void WaitIdle(int quietMs = 200, int timeoutMs = 90000)
         {
             var clock = Stopwatch.StartNew();
             long seen = -1;
@@ -132,7 +132,7 @@ namespace StandIn
             {
                 Thread.Sleep(10);
                 long now = Interlocked.Read(ref stamp);
-                if (now != seen || working > 0 || busy > 0) { seen = now; quiet.Restart(); continue; }
+                if (now != seen || working > 0 || busy > 0 || ThreadPool.PendingWorkItemCount > 0) { seen = now; quiet.Restart(); continue; }
                 if (quiet.ElapsedMilliseconds >= quietMs) return;
             }
         }
