@@ -231,7 +231,10 @@ namespace StandIn
             return f == null ? 0 : (int)f.GetRawConstantValue();
         }
 
-        static XDocument Values(string file) => XDocument.Load(Path.Combine(BaseDir, "Resources", "values", file));
+        static readonly ConcurrentDictionary<string, XDocument> values = new ConcurrentDictionary<string, XDocument>();
+
+        /// <summary>A values file, read once.</summary>
+        static XDocument Values(string file) => values.GetOrAdd(file, f => XDocument.Load(Path.Combine(BaseDir, "Resources", "values", f)));
 
         internal static string GetString(int id) => GetString(NameOf(id).name);
 
@@ -266,8 +269,7 @@ namespace StandIn
 
         static string Command(string line)
         {
-            Toasts.Clear();
-            Crashes.Clear();
+            lock (screenLock) { Toasts.Clear(); Crashes.Clear(); }
             var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             try
             {
