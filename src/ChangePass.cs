@@ -41,8 +41,8 @@ namespace SIMRegister
             textNewPass = FindViewById<EditText>(Resource.Id.editNewPass);
             textConfirm = FindViewById<EditText>(Resource.Id.editConfirmPass);
 
-            // The indicator is dismissed only after the await returns. RequestLongAsync catches
-            // only WebException, so any other exception would leave the indicator showing.
+            // The indicator is dismissed only after the await returns; RequestLongAsync returns null
+            // after its own alert for a failed request or an unreadable reply.
             btnSubmitNewPass.Click += async (object sender, System.EventArgs e) =>
             {
                 SharedData.Instance.showLoadingIndicatorWithMessage(this, Resources.GetText(Resource.String.loading_changepass));
@@ -104,9 +104,9 @@ namespace SIMRegister
                             // reply without "id" is reported with the timeout message.
                             if (idNumber > 0)
                             {
-                                showAlertWithContent(string.Format(Resources.GetText(Resource.String.txt_changedpass), textNewPass.Text));
-                                // Finish runs right after Show, so the success alert is tied to an
-                                // activity that is closing.
+                                // A toast, not an alert: it stays on screen after this activity
+                                // finishes.
+                                Toast.MakeText(this, string.Format(Resources.GetText(Resource.String.txt_changedpass), textNewPass.Text), ToastLength.Long).Show();
                                 Finish();
                             }
                             else
@@ -156,15 +156,19 @@ namespace SIMRegister
                     using (var sr = new StreamReader(stream))
                     {
                         var content = sr.ReadToEnd();
-                        // A body that is not valid JSON throws here, and the catch below does not
-                        // handle that.
-                        var parsedData = JsonConvert.DeserializeObject<JToken>(content);
+                        var parsedData = JsonConvert.DeserializeObject<JObject>(content);
                         return parsedData;
                     }
                 }
             }
+            catch (JsonException)
+            {
+                showAlertWithContent(Resources.GetText(Resource.String.alert_connecterr));
+                return null;
+            }
             catch (WebException webex)
             {
+                webex.Response?.Close();
                 if (webex.Status == WebExceptionStatus.Timeout)
                 {
                     showAlertWithContent(Resources.GetText(Resource.String.alert_timeout));

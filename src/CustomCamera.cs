@@ -434,6 +434,7 @@ namespace SIMRegister
                     // photo is turned 90 degrees before the screen frame is mapped onto it.
                     matrix.PostRotate(90);
                     Android.Graphics.Bitmap rotatedBitmap = Android.Graphics.Bitmap.CreateBitmap(bitmap, 0, 0, bitmap.Width, bitmap.Height, matrix, false);
+                    bitmap.Recycle();
 
 
                     if (camType == CAMERA_TYPE.CAMERA_SIM || camType == CAMERA_TYPE.CAMERA_FACE ||
@@ -492,6 +493,7 @@ namespace SIMRegister
                         // the array. newTop + newHeight must stay within the photo, or GetPixels
                         // throws.
                         rotatedBitmap.GetPixels(pixels, 0, newRight, newLeft, newTop, newRight, newHeight);
+                        rotatedBitmap.Recycle();
                         rotatedBitmap = Bitmap.CreateBitmap(pixels, 0, newRight, newRight, newHeight, Bitmap.Config.Argb8888);
 
                         if (camType == CAMERA_TYPE.CAMERA_IDENTIFIER)
@@ -502,7 +504,9 @@ namespace SIMRegister
                             {
                                 Matrix matrixId = new Matrix();
                                 matrixId.PostRotate(-90);
+                                Bitmap croppedBitmap = rotatedBitmap;
                                 rotatedBitmap = Bitmap.CreateBitmap(rotatedBitmap, 0, 0, rotatedBitmap.Width, rotatedBitmap.Height, matrixId, false);
+                                croppedBitmap.Recycle();
                             }
                         }
                     }
@@ -514,6 +518,7 @@ namespace SIMRegister
                         outStream.Write(ostream.ToByteArray());
                         outStream.Close();
                     }
+                    rotatedBitmap.Recycle();
 
                     // Re-enabled before moving on, because the same button takes the next shot.
                     btnTakePicture.Enabled = true;
@@ -579,6 +584,13 @@ namespace SIMRegister
                 {
                     System.Console.Out.WriteLine(e.Message);
                     Finish();
+                }
+                finally
+                {
+                    if (outStream != null)
+                    {
+                        outStream.Close();
+                    }
                 }
             }
         }
@@ -1011,7 +1023,11 @@ namespace SIMRegister
         {
             var p = camera.GetParameters();
             // Continuous picture focus keeps the preview sharp without a tap. SetParameters throws
-            // on a camera that does not support it, and the callers catch that.
+            // on a camera that does not support it, so such a camera keeps its own focus mode.
+            if (!p.SupportedFocusModes.Contains(Android.Hardware.Camera.Parameters.FocusModeContinuousPicture))
+            {
+                return;
+            }
             p.FocusMode = Android.Hardware.Camera.Parameters.FocusModeContinuousPicture;
 
             camera.SetParameters(p);

@@ -268,8 +268,8 @@ namespace SIMRegister
         }
 
         /// <summary>
-        /// Runs the retake flow only when a camera was launched from this screen. The old photo
-        /// file for that camera type is deleted, then replaced by the path in
+        /// Runs the retake flow only when a camera was launched from this screen and took a photo.
+        /// The old photo file for that camera type is deleted, then replaced by the path in
         /// SharedData.Instance.retakeImagePath. Photos reload, and OCR runs again only for a new
         /// SIM photo. The shared path is cleared afterwards.
         /// </summary>
@@ -277,7 +277,7 @@ namespace SIMRegister
         {
             base.OnResume();
 
-            if (isRetake)
+            if (isRetake && SharedData.Instance.retakeImagePath.Length > 0)
             {
              
                 // Cleared first, so later resumes without a new retake skip all of this.
@@ -366,10 +366,10 @@ namespace SIMRegister
         /// <summary>
         /// Runs on a worker thread. It reads the SIM photo at full resolution (InSampleSize 1) so
         /// small printed digits stay readable. Each recognised text block is reduced to its digits
-        /// and tried as a phone number. Every block's result is written into the phone field, so
-        /// the block handled last decides what remains there. A toast appears for each block that
-        /// fails. Any exception is swallowed, so a missing or unreadable photo just leaves the
-        /// field as it was.
+        /// and tried as a phone number, and each block's result is written into the phone field
+        /// until one passes; the blocks after it are skipped. A toast appears for each block that
+        /// fails before that. Any exception is swallowed, so a missing or unreadable photo just
+        /// leaves the field as it was.
         /// </summary>
         private void extractPhoneFromSIMPhoto()
         {
@@ -392,6 +392,7 @@ namespace SIMRegister
                                             .Build();
 
                     SparseArray textBoxBlocks = textRecognizer.Detect(frame);
+                    bool phoneFound = false;
                     for (int i = 0; i < textBoxBlocks.Size(); ++i)
                     {
                         Java.Lang.Object item = (Java.Lang.Object)textBoxBlocks.Get(textBoxBlocks.KeyAt(i));
@@ -406,14 +407,21 @@ namespace SIMRegister
                             // thread, not on this worker thread.
                             this.RunOnUiThread(() =>
                             {
-                                if (this.verifyPhoneNumber(phoneStr) == false)
+                                if (phoneFound)
+                                {
+                                    return;
+                                }
+                                phoneFound = this.verifyPhoneNumber(phoneStr);
+                                if (phoneFound == false)
                                 {
                                     Toast.MakeText(this, this.Resources.GetText(Resource.String.could_not_extract_phone), ToastLength.Short).Show();
                                 }
                             });
                         }
                     }
+                    bitmap.Recycle();
                 }
+                textRecognizer.Release();
             }
             catch
             {
@@ -1359,6 +1367,7 @@ namespace SIMRegister
                 var image = await Android.Graphics.BitmapFactory.DecodeFileAsync(imgSimPath, options);
                 // The SIM photo uses JPEG quality 50, while the face and ID photos below use 100.
                 image.Compress(Bitmap.CompressFormat.Jpeg, 50, stream);
+                image.Recycle();
                 byte[] myArray = stream.ToArray();
                 var c2 = new ByteArrayContent(myArray);
                 c2.Headers.ContentType = MediaTypeHeaderValue.Parse("application/octet-stream");
@@ -1375,6 +1384,7 @@ namespace SIMRegister
 
                 var imageFace = await Android.Graphics.BitmapFactory.DecodeFileAsync(imgFacePath, options);
                 imageFace.Compress(Bitmap.CompressFormat.Jpeg, 100, streamFace);
+                imageFace.Recycle();
                 byte[] myArrayFace = streamFace.ToArray();
                 var c2Face = new ByteArrayContent(myArrayFace);
                 c2Face.Headers.ContentType = MediaTypeHeaderValue.Parse("application/octet-stream");
@@ -1388,6 +1398,7 @@ namespace SIMRegister
 
                 var imageIdentifier = await Android.Graphics.BitmapFactory.DecodeFileAsync(imgIdentifierPath, options);
                 imageIdentifier.Compress(Bitmap.CompressFormat.Jpeg, 100, streamId);
+                imageIdentifier.Recycle();
                 byte[] myArrayId = streamId.ToArray();
                 var c2Id = new ByteArrayContent(myArrayId);
                 c2Id.Headers.ContentType = MediaTypeHeaderValue.Parse("application/octet-stream");
@@ -1432,10 +1443,10 @@ namespace SIMRegister
                     multipartContent.Add(stringContent1, "sim_type");
                 }
 
-                var httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
                 // 60 seconds covers the whole request, including sending all three photos.
                 httpClient.Timeout = new System.TimeSpan(0, 0, 60);
-                HttpResponseMessage response = await httpClient.PostAsync(postParameterStr, multipartContent);
+                using HttpResponseMessage response = await httpClient.PostAsync(postParameterStr, multipartContent);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -1491,6 +1502,7 @@ namespace SIMRegister
             }
             catch (WebException ex)
             {
+                ex.Response?.Close();
                 // A connection failure is reported as no network. Any other web error, including
                 // HTTP error statuses, is reported as a server problem.
                 if(ex.Status == WebExceptionStatus.ConnectFailure)

@@ -265,7 +265,7 @@ namespace SIMRegister
                     JToken jsonResponse;
                     using (Stream stream = result.GetResponseStream())
                     using (StreamReader sr = new StreamReader(stream))
-                        jsonResponse = JsonConvert.DeserializeObject<JToken>(sr.ReadToEnd());
+                        jsonResponse = JsonConvert.DeserializeObject<JObject>(sr.ReadToEnd());
                     // The token is saved only when the server returns an access_token header,
                     // under the same "<telco>_<user>" key used for the dealer id.
                     if (result.Headers.Get("access_token") != null)
@@ -280,6 +280,7 @@ namespace SIMRegister
             }
             catch (WebException e)
             {
+                e.Response?.Close();
                 // Only a connection failure shows the generic request failure; every other
                 // WebException, including HTTP error statuses, is shown as an invalid dealer id.
                 if (e.Status == WebExceptionStatus.ConnectFailure)
@@ -290,6 +291,10 @@ namespace SIMRegister
                 {
                     showAlertWithContent(Resources.GetText(Resource.String.errInvalidDealerId));
                 }
+            }
+            catch (JsonException)
+            {
+                showAlertWithContent(Resources.GetText(Resource.String.req_fail));
             }
             return null;
         }

@@ -51,8 +51,8 @@ namespace SIMRegister
             Button btn_unitel = FindViewById<Button> (Resource.Id.btn_unitel);
             Button btn_lao_telecom = FindViewById<Button> (Resource.Id.btn_lao_telecom);
 
-            // set default is lao
-            Locale lao_lang = new Locale (SharedData.LANG_LAOS);
+            // set default is lao, or the language saved by changeLanguage
+            Locale lao_lang = new Locale (SharedData.Instance.loadCurrentLang());
             Resources.Configuration.SetLocale (lao_lang);
             Resources.UpdateConfiguration (Resources.Configuration, Resources.DisplayMetrics);
 
@@ -156,7 +156,7 @@ namespace SIMRegister
             }
 
            
-            // Reloaded here so these two labels use the Lao locale set above.
+            // Reloaded here so these two labels use the locale set above.
             btn_help.SetText(Resource.String.help);
             btn_about.SetText(Resource.String.about);
         }
@@ -395,7 +395,7 @@ namespace SIMRegister
                         using (Stream stream = response.GetResponseStream())
                         using (var reader = new StreamReader(stream))
                         {
-                            return JsonConvert.DeserializeObject<JToken>(reader.ReadToEnd());
+                            return JsonConvert.DeserializeObject<JObject>(reader.ReadToEnd());
                         }
                     }
                     catch (Exception e)

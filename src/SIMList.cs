@@ -52,10 +52,10 @@ namespace SIMRegister
                     builder.SetMessage(this.Resources.GetText(Resource.String.multiple_upload_wifi_message));
 
                     builder.SetPositiveButton(this.Resources.GetText(Resource.String.OKButtonTitle), (senderAlert, args) => {
+                        this.btnSubmitListClickedAsync();
                     });
 
                     builder.SetNegativeButton(this.Resources.GetText(Resource.String.CancelButtonTitle), (senderAlert, args) => {
-                        this.btnSubmitListClickedAsync();
                     });
                     Dialog dialog = builder.Create();
                     dialog.Show();
@@ -64,7 +64,7 @@ namespace SIMRegister
                     this.btnSubmitListClickedAsync ();
                 }
             };
-            button.SetText (Resource.String.CancelButtonTitle);
+            button.SetText (Resource.String.Submit_now);
             button.Enabled = false;
 
            
@@ -194,6 +194,7 @@ namespace SIMRegister
 
                     var bitmapSim = await BitmapFactory.DecodeFileAsync(simData.imgSim, options);
                     bitmapSim.Compress (Bitmap.CompressFormat.Jpeg, 50, stream);
+                    bitmapSim.Recycle ();
                     var dataSim = stream.ToArray ();
 
                     var contentSim = new ByteArrayContent(dataSim);
@@ -208,6 +209,7 @@ namespace SIMRegister
 
                     var bitmapFace = await BitmapFactory.DecodeFileAsync(simData.imgFace, options);
                     bitmapFace.Compress (Bitmap.CompressFormat.Jpeg, 100, streamFace);
+                    bitmapFace.Recycle ();
                     var dataFace = streamFace.ToArray ();
 
                     var contentFace = new ByteArrayContent(dataFace);
@@ -220,6 +222,7 @@ namespace SIMRegister
 
                     var bitmapId = await BitmapFactory.DecodeFileAsync(simData.imgIdentifier, options);
                     bitmapId.Compress (Bitmap.CompressFormat.Jpeg, 100, streamId);
+                    bitmapId.Recycle ();
                     var dataId = streamId.ToArray ();
 
                     var contentId = new ByteArrayContent(dataId);
@@ -258,9 +261,9 @@ namespace SIMRegister
                         multipartContent.Add(isOldSim, "sim_type");
                     }
 
-                    var httpClient = new HttpClient();
+                    using var httpClient = new HttpClient();
                     httpClient.Timeout = new TimeSpan (0, 0, 60);
-                    var uploadResponse = await httpClient.PostAsync(apiLogin, multipartContent);
+                    using var uploadResponse = await httpClient.PostAsync(apiLogin, multipartContent);
 
                     if (uploadResponse.IsSuccessStatusCode) {
                         String serverResponse = await uploadResponse.Content.ReadAsStringAsync ();

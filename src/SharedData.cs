@@ -16,7 +16,7 @@ namespace SIMRegister
 {
     public class SharedData
     {
-        public static String server_link = "http://203.0.113.10:6789/simregister/api/";
+        public static String server_link = "https://203.0.113.10:6789/simregister/api/";
         public static String api_login = "login";
         public static String api_upload = "Sim";
         public static String api_check_exist = "Sim/checkExist";

@@ -7,8 +7,8 @@ using SIMRegister;
 namespace SIMRegister
 {
     /// <summary>
-    /// Single shared connection to simregister.db; reads are serialized through collisionLock,
-    /// while insert, update and delete run without taking it.
+    /// Single shared connection to simregister.db; reads, insert, update and delete are
+    /// serialized through collisionLock.
     /// </summary>
     public class SqliteHelper
     {
@@ -18,16 +18,17 @@ namespace SIMRegister
         private static Object collisionLock = new Object();
 
         /// <summary>
-        /// The null check is not under collisionLock, so two threads hitting it first at the same
-        /// time can each construct a helper and open a connection.
+        /// The null check is under collisionLock, so only one helper and connection is created.
         /// </summary>
         public static SqliteHelper Instance {
             get {
-                if (instance == null) {
-                    instance = new SqliteHelper ();
-                }
+                lock (collisionLock) {
+                    if (instance == null) {
+                        instance = new SqliteHelper ();
+                    }
 
-                return instance;
+                    return instance;
+                }
             }
         }
 
@@ -97,9 +98,11 @@ namespace SIMRegister
             var strquery = "INSERT INTO 'simregister' (telcoId, dealer, surname, firstname, identifier, simid, address, imgSim, imgFace, imgIdentifier, isSimVip, isSimOld, create_datetime)" +
                            " VALUES (?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?)";
 
-            database.Execute (strquery,
+            lock (collisionLock) {
+                database.Execute (strquery,
                               simDAO.telcoId, simDAO.dealer, simDAO.surname, simDAO.firstname, simDAO.identifier, simDAO.simid,
                               simDAO.address, simDAO.imgSim, simDAO.imgFace, simDAO.imgIdentifier, simDAO.isSimVip, simDAO.isSimOld, simDAO.create_datetime);
+            }
         }
 
         /// <summary>
@@ -111,10 +114,12 @@ namespace SIMRegister
                            "address = ?, imgSim = ?, imgFace = ?, imgIdentifier = ?, isSimVip = ?, isSimOld = ?, " +
                            "dealer = ?, create_datetime = ? where id = ?";
 
-            database.Execute (strquery,
+            lock (collisionLock) {
+                database.Execute (strquery,
                               simDAO.telcoId, simDAO.surname, simDAO.firstname, simDAO.identifier, simDAO.simid, 
                               simDAO.address, simDAO.imgSim, simDAO.imgFace, simDAO.imgIdentifier, simDAO.isSimVip, simDAO.isSimOld,
                               simDAO.dealer, simDAO.create_datetime, simDAO.id);
+            }
         }
 
         /// <summary>
@@ -138,7 +143,9 @@ namespace SIMRegister
         public void deleteSimInfoFromDatabase (SimRegDAO simDAO)
         {
             var strquery = "DELETE FROM 'simregister' WHERE id = ?";
-            database.Execute (strquery, simDAO.id);
+            lock (collisionLock) {
+                database.Execute (strquery, simDAO.id);
+            }
         }
 
         /// <summary>

@@ -160,8 +160,8 @@ namespace SIMRegister
 
         }
         /// <summary>
-        /// Sends a GET with the token and a page size of 100 as headers. On a WebException it shows
-        /// an alert and returns null.
+        /// Sends a GET with the token and a page size of 100 as headers. On a WebException or a
+        /// reply that is not a JSON object it shows an alert and returns null.
         /// </summary>
         private async Task<JToken> RequestLongAsync(string url)
         {
@@ -189,13 +189,19 @@ namespace SIMRegister
                     using (var sr = new StreamReader(stream))
                     {
                         var content = sr.ReadToEnd();
-                        var parsedData = JsonConvert.DeserializeObject<JToken>(content);
+                        var parsedData = JsonConvert.DeserializeObject<JObject>(content);
                         return parsedData;
                     }
                 }
             }
+            catch (JsonException)
+            {
+                showAlertWithContent(Resources.GetText(Resource.String.alert_connecterr));
+                return null;
+            }
             catch (WebException webex)
             {
+                webex.Response?.Close();
                 if (webex.Status == WebExceptionStatus.Timeout)
                 {
                     showAlertWithContent(Resources.GetText(Resource.String.alert_timeout));

@@ -57,6 +57,12 @@ namespace SIMRegister.Tests
             Assert.Equal(2, after.Intersect(before).Count());
             Assert.Equal((880, 1005), Picture.Size(after.Except(before).Single()));
             Assert.Contains((980, 616), after.Select(Picture.Size));
+
+            phone.Do("tap imgSIMView", "dialog positive", "back");
+            Assert.Contains("screen: InputSimData", phone.Screen);
+            Assert.Equal(after.Order(), Directory.GetFiles(phone.PhotoFolder()).Order());
+            phone.Do("tap imgSIMView", "dialog positive", "lens " + Picture.Write(phone.Storage, "sim2.png", "020 23456789", "LAO SIM CARD 4G"), "tap button_take_picture");
+            Assert.Contains("EditText editPhonenumber \"020 23456789\"", phone.Screen);
         }
     }
 }

@@ -26,6 +26,15 @@ namespace SIMRegister.Tests
 
             phone.Do("back", "tap btn_unitel");
             server.Stop();
+            using (new ErrorPage(server.Port)) phone.Do("tap btnViewHistory");
+            Assert.Contains("dialog: message \"Could not connect to the server.\"", phone.Screen);
+            Assert.Contains("TextView textView2 \"The history could not be loaded.\"", phone.Screen);
+            Assert.DoesNotContain("crash", phone.Screen);
+            Assert.DoesNotContain("progress:", phone.Screen);
+
+            server.Start();
+            phone.Do("dialog positive", "back", "tap btn_unitel", "type editPass unitel123", "tap buttonLogin");
+            server.Stop();
             phone.Do("tap btnViewHistory");
             Assert.Contains("dialog: message \"Could not connect to the server.\"", phone.Screen);
             Assert.Contains("TextView textView2 \"The history could not be loaded.\"", phone.Screen);
@@ -44,13 +53,21 @@ namespace SIMRegister.Tests
             Assert.Contains("dialog: message \"The old password is not correct.\"", phone.Screen);
             Assert.Contains("screen: ChangePass", phone.Screen);
             phone.Do("dialog positive", "type editOldPass etl123", "tap btnSubmitNewPass");
-            Assert.Contains("dialog: message \"The password was changed to new456.\"", phone.Screen);
+            Assert.Contains("toast: The password was changed to new456.", phone.Screen);
             Assert.Contains("screen: SIM Register", phone.Screen);
 
             using var other = Phone.SignedIn(server);
             Assert.Contains("dialog: message \"The user name or password is not correct.\"", other.Screen);
             other.Do("dialog positive", "type editPass new456", "tap buttonLogin");
             Assert.Contains("screen: ChooseFunction", other.Screen);
+
+            phone.Do("tap btn_etl", "tap btnChangePass", "type editOldPass new456", "type editNewPass new789", "type editConfirmPass new789");
+            server.Stop();
+            using (new ErrorPage(server.Port)) phone.Do("tap btnSubmitNewPass");
+            Assert.Contains("dialog: message \"Could not connect to the server.\"", phone.Screen);
+            Assert.Contains("screen: ChangePass", phone.Screen);
+            Assert.DoesNotContain("crash", phone.Screen);
+            Assert.DoesNotContain("progress:", phone.Screen);
         }
     }
 }

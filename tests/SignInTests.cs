@@ -72,6 +72,10 @@ namespace SIMRegister.Tests
             phone.Do("type editPass etl123", "tap buttonLogin");
             Assert.Contains("dialog: message", phone.Screen);
             Assert.DoesNotContain("crash", phone.Screen);
+            using (new ErrorPage(server.Port)) phone.Do("dialog positive", "tap buttonLogin");
+            Assert.Contains("dialog: message \"The request failed. Please try again.\"", phone.Screen);
+            Assert.DoesNotContain("crash", phone.Screen);
+            Assert.DoesNotContain("progress:", phone.Screen);
         }
     }
 }

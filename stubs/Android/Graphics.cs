@@ -75,6 +75,9 @@ namespace Android.Graphics
         public int Width => Sk.Width;
         public int Height => Sk.Height;
 
+        /// <summary>Frees the pixels; the bitmap is not to be used after it.</summary>
+        public void Recycle() => Sk.Dispose();
+
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
             using var busy = Device.Busy();

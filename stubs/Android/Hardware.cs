@@ -43,6 +43,7 @@ namespace Android.Hardware
             public string FocusMode { get; set; }
             public IList<Size> SupportedPreviewSizes => new List<Size> { new Size(Device.ScreenHeight, Device.ScreenWidth) };
             public IList<Size> SupportedPictureSizes => new List<Size> { new Size(Device.ScreenHeight, Device.ScreenWidth) };
+            public IList<string> SupportedFocusModes => new List<string> { "auto", FocusModeContinuousPicture };
         }
 
         public Parameters GetParameters() => parameters;
@@ -116,6 +117,9 @@ namespace Android.Gms.Vision.Texts
     {
         public bool IsOperational =>
             (Environment.GetEnvironmentVariable("PATH") ?? "").Split(':').Any(d => File.Exists(System.IO.Path.Combine(d, "tesseract")));
+
+        /// <summary>Nothing to free: each Detect runs its own tesseract process.</summary>
+        public void Release() { }
 
         public SparseArray Detect(Frame frame)
         {
