@@ -406,6 +406,7 @@ namespace SIMRegister
             }
             catch (Exception e)
             {
+                (e as WebException)?.Response?.Close();
                 return null;
             }
         }
