@@ -11,8 +11,8 @@ namespace SIMRegister.Tests
             using var phone = Phone.SignedIn(server);
             foreach (var (number, first) in new[] { ("22345678", "Bounmy"), ("23456789", "Dara") })
             {
-                phone.ThreeShots("020 " + number);
-                phone.Do("type editSurName Vongsa", "type editFirstName " + first, "type editPhonenumber " + number, "tap btnSubmit", "dialog positive", "tap btn_etl");
+                phone.ThreeShots("020 " + number).Fill("Vongsa", first, number);
+                phone.Do("tap btnSubmit", "dialog positive", "tap btn_etl");
             }
             phone.Do("tap btnViewHistory");
             Assert.Contains("screen: History", phone.Screen);

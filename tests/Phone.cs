@@ -79,6 +79,13 @@ namespace SIMRegister.Tests
             return this;
         }
 
+        /// <summary>Types the subscriber's names and the number on InputSimData.</summary>
+        public Phone Fill(string last, string first, string number)
+        {
+            Do("type editSurName " + last, "type editFirstName " + first, "type editPhonenumber " + number);
+            return this;
+        }
+
         public string PhotoFolder(string telco = "etl", string user = "etl_dealer") => Path.Combine(Storage, "files", "SIMRegister", telco, user);
 
         public void Dispose()

@@ -6,9 +6,6 @@ namespace SIMRegister.Tests
 {
     public class SavedListTests
     {
-        static void Fill(Phone phone, string last, string first, string number) =>
-            phone.Do("type editSurName " + last, "type editFirstName " + first, "type editPhonenumber " + number);
-
         [Fact]
         public void SaveChecksTheFieldsThenStoresTheRegistration()
         {
@@ -17,13 +14,13 @@ namespace SIMRegister.Tests
             phone.ThreeShots();
             phone.Do("tap btnSave");
             Assert.Contains("dialog: message \"Please fill in every field.\"", phone.Screen);
-            Fill(phone, "Vongsa", "Bounmy", "020 92345678");
+            phone.Fill("Vongsa", "Bounmy", "020 92345678");
             phone.Do("dialog positive", "tap btnSave");
             Assert.Contains("dialog: message \"The number is not valid for this operator: use 020 2xxx xxxx / 030 2xxx xxx.\"", phone.Screen);
-            Fill(phone, "Vongsa", "B0unmy", "22345678");
+            phone.Fill("Vongsa", "B0unmy", "22345678");
             phone.Do("dialog positive", "tap btnSave");
             Assert.Contains("dialog: message \"The first name is not valid.\"", phone.Screen);
-            Fill(phone, "Vongsa", "Bounmy", "22345678");
+            phone.Fill("Vongsa", "Bounmy", "22345678");
             phone.Do("dialog positive", "tap btnSave");
             Assert.Contains("toast: The registration was saved.", phone.Screen);
             phone.Do("tap btn_etl");
@@ -38,10 +35,10 @@ namespace SIMRegister.Tests
             using var server = new Server();
             using var phone = Phone.SignedIn(server);
             phone.ThreeShots();
-            Fill(phone, "Vongsa", "Bounmy", "22345678");
+            phone.Fill("Vongsa", "Bounmy", "22345678");
             phone.Do("tap btnSave", "tap btn_etl");
             phone.ThreeShots("020 23456789");
-            Fill(phone, "Keo", "Dara", "23456789");
+            phone.Fill("Keo", "Dara", "23456789");
             phone.Do("tap btnSave", "tap btn_etl", "tap btnOpenSaved");
             Assert.Contains("ListView simListView 2 rows", phone.Screen);
             Assert.Matches("row 0: .*\"020 23456789\".*\n.*row 1: .*\"020 22345678\"", phone.Screen);
@@ -86,7 +83,7 @@ namespace SIMRegister.Tests
             using var server = new Server();
             using var phone = Phone.SignedIn(server);
             phone.ThreeShots();
-            Fill(phone, "Vongsa", "Bounmy", "22345678");
+            phone.Fill("Vongsa", "Bounmy", "22345678");
             phone.Do("tap btnSave", "tap btn_unitel", "type editUsername unitel_dealer", "type editPass unitel123", "tap buttonLogin");
             Assert.Contains("Button btnOpenSaved \"Saved registrations\" (gone)", phone.Screen);
         }

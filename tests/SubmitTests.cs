@@ -9,8 +9,7 @@ namespace SIMRegister.Tests
         static Phone Filled(Server server, string number = "22345678")
         {
             var phone = Phone.SignedIn(server);
-            phone.ThreeShots("020 " + number);
-            phone.Do("type editSurName Vongsa", "type editFirstName Bounmy", "type editPhonenumber " + number);
+            phone.ThreeShots("020 " + number).Fill("Vongsa", "Bounmy", number);
             return phone;
         }
 
@@ -74,8 +73,8 @@ namespace SIMRegister.Tests
             using var server = new Server();
             using var phone = Filled(server);
             phone.Do("tap btnSave", "tap btn_etl");
-            phone.ThreeShots("020 23456789");
-            phone.Do("type editSurName Keo", "type editFirstName Dara", "type editPhonenumber 23456789", "tap btnSave", "tap btn_etl", "tap btnOpenSaved");
+            phone.ThreeShots("020 23456789").Fill("Keo", "Dara", "23456789");
+            phone.Do("tap btnSave", "tap btn_etl", "tap btnOpenSaved");
             Assert.Contains("Button btnSubmitList \"Submit now\" (disabled)", phone.Screen);
             phone.Do("tap simListView 0 simList_CellCheckbox");
             Assert.Contains("Button btnSubmitList \"Submit now\"\n", phone.Screen + "\n");
