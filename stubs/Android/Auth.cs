@@ -25,6 +25,9 @@ namespace Xamarin.Auth
         static List<Account> Load(string serviceId) =>
             System.IO.File.Exists(File(serviceId)) ? JsonConvert.DeserializeObject<List<Account>>(System.IO.File.ReadAllText(File(serviceId))) : new List<Account>();
 
+        static void Store(string serviceId, IEnumerable<Account> accounts) =>
+            System.IO.File.WriteAllText(File(serviceId), JsonConvert.SerializeObject(accounts.ToList(), Formatting.Indented));
+
         public IEnumerable<Account> FindAccountsForService(string serviceId)
         {
             lock (sync) return Load(serviceId);
@@ -34,8 +37,7 @@ namespace Xamarin.Auth
         {
             lock (sync)
             {
-                var accounts = Load(serviceId).Where(a => a.Username != account.Username).Append(account).ToList();
-                System.IO.File.WriteAllText(File(serviceId), JsonConvert.SerializeObject(accounts, Formatting.Indented));
+                Store(serviceId, Load(serviceId).Where(a => a.Username != account.Username).Append(account));
             }
         }
 
@@ -43,8 +45,7 @@ namespace Xamarin.Auth
         {
             lock (sync)
             {
-                var accounts = Load(serviceId).Where(a => a.Username != account.Username).ToList();
-                System.IO.File.WriteAllText(File(serviceId), JsonConvert.SerializeObject(accounts, Formatting.Indented));
+                Store(serviceId, Load(serviceId).Where(a => a.Username != account.Username));
             }
         }
     }

@@ -184,8 +184,11 @@ namespace StandIn
         internal static bool Granted(string permission) =>
             File.Exists(Path.Combine(Storage, GrantsFile)) && File.ReadAllLines(Path.Combine(Storage, GrantsFile)).Contains(permission);
 
+        static readonly Lazy<XDocument> manifest = new Lazy<XDocument>(() => XDocument.Load(Path.Combine(BaseDir, "Properties", "AndroidManifest.xml")));
+
+        /// <summary>Whether the manifest, read once, asks for the permission.</summary>
         internal static bool Declared(string permission) =>
-            XDocument.Load(Path.Combine(BaseDir, "Properties", "AndroidManifest.xml")).Descendants("uses-permission")
+            manifest.Value.Descendants("uses-permission")
                 .Any(e => (string)e.Attribute(XName.Get("name", "http://schemas.android.com/apk/res/android")) == permission);
 
         internal static void RequestPermissions(Activity activity, string[] permissions, int code)
