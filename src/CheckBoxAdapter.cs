@@ -64,8 +64,8 @@ namespace SIMRegister
                 simData.isChecked = isChecked;
 
                 bool isThereAnyChecked = false;
-                foreach (SimRegDAO simData1 in simList.simsList) {
-                    if (simData1.isChecked) {
+                foreach (SimRegDAO sim in simList.simsList) {
+                    if (sim.isChecked) {
                         isThereAnyChecked = true;
                         break;
                     }

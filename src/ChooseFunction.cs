@@ -109,9 +109,9 @@ namespace SIMRegister
             // SIM. These are process-wide values read by later screens.
             SharedData.Instance.idType = ID_TYPE.ID_IDENTIFICATION;
             SharedData.Instance.isOldSim = false;
-            Intent intent1 = new Intent(this, typeof(CustomCamera));
-            intent1.PutExtra("TelComName", (int)telcomName);
-            StartActivity(intent1);
+            Intent intent = new Intent(this, typeof(CustomCamera));
+            intent.PutExtra("TelComName", (int)telcomName);
+            StartActivity(intent);
             // Each menu action finishes this activity, so Back from the next screen does not
             // return here.
             this.Finish();
@@ -119,25 +119,25 @@ namespace SIMRegister
 
         private void btnOpenSavedClicked()
         {
-            Intent intent1 = new Intent(this, typeof(SIMList));
-            intent1.PutExtra("TelComName", (int)telcomName);
-            StartActivity(intent1);
+            Intent intent = new Intent(this, typeof(SIMList));
+            intent.PutExtra("TelComName", (int)telcomName);
+            StartActivity(intent);
             this.Finish();
         }
 
         private void btnHistoryClicked()
         {
-            Intent intent1 = new Intent(this, typeof(ViewHistory));
-            intent1.PutExtra("TelComName", (int)telcomName);
-            StartActivity(intent1);
+            Intent intent = new Intent(this, typeof(ViewHistory));
+            intent.PutExtra("TelComName", (int)telcomName);
+            StartActivity(intent);
             this.Finish();
         }
 
         private void btnChangePassClicked()
         {
-            Intent intent1 = new Intent(this, typeof(ChangePass));
-            intent1.PutExtra("TelComName", (int)telcomName);
-            StartActivity(intent1);
+            Intent intent = new Intent(this, typeof(ChangePass));
+            intent.PutExtra("TelComName", (int)telcomName);
+            StartActivity(intent);
             this.Finish();
         }
 
@@ -151,9 +151,9 @@ namespace SIMRegister
             {
                 SharedData.Instance.idType = ID_TYPE.ID_IDENTIFICATION;
                 SharedData.Instance.isOldSim = false;
-                Intent intent1 = new Intent(this, typeof(CustomCamera));
-                intent1.PutExtra("TelComName", (int)telcomName);
-                StartActivity(intent1);
+                Intent intent = new Intent(this, typeof(CustomCamera));
+                intent.PutExtra("TelComName", (int)telcomName);
+                StartActivity(intent);
                 this.Finish();
             }
             else{

@@ -151,7 +151,7 @@ namespace SIMRegister
             btnTakePicture = (Button)FindViewById(Resource.Id.button_take_picture);
             // With no open camera, the button ends the screen instead of shooting. In a normal run
             // it first deletes the photos taken so far.
-            btnTakePicture.Click += (sendder, e) =>
+            btnTakePicture.Click += (sender, e) =>
             {
                 if (camera != null)
                 {

@@ -34,7 +34,7 @@ namespace SIMRegister
         public bool isViewDetail;
         private EditText editSurName, editFirstName , editPhonenumber;
         private ImageView imgSIMView, imgFaceView, imgIdentifierView;
-        private Bitmap mySIMBitmap, myFaceBitmap, myIDitmap;
+        private Bitmap mySIMBitmap, myFaceBitmap, myIDBitmap;
         private CAMERA_TYPE camType;
         private bool isRetake;
 
@@ -89,7 +89,7 @@ namespace SIMRegister
            // photo views do not react to taps.
            if (SharedData.Instance.selectedSIM == null)
             {
-                imgSIMView.Click += (b, c) =>
+                imgSIMView.Click += (sender, e) =>
                 {
                     AlertDialog.Builder alert = new AlertDialog.Builder(this);
                     alert.SetMessage(this.Resources.GetText(Resource.String.move_camera_away));
@@ -112,7 +112,7 @@ namespace SIMRegister
                     Dialog dialog = alert.Create();
                     dialog.Show();
                 };
-                imgFaceView.Click += (b, c) =>
+                imgFaceView.Click += (sender, e) =>
                 {
                     AlertDialog.Builder alert = new AlertDialog.Builder(this);
                     alert.SetMessage(this.Resources.GetText(Resource.String.focus_on_user_face));
@@ -134,7 +134,7 @@ namespace SIMRegister
                     dialog.Show();
                 };
 
-                imgIdentifierView.Click += (b, c) =>
+                imgIdentifierView.Click += (sender, e) =>
                 {
                     AlertDialog.Builder alert = new AlertDialog.Builder(this);
                     alert.SetMessage(this.Resources.GetText(Resource.String.focus_on_identifier));
@@ -160,7 +160,7 @@ namespace SIMRegister
             var btnSave = FindViewById<Button>(Resource.Id.btnSave);
             var btnDelete = FindViewById<Button>(Resource.Id.btnDelete);
 
-            btnSubmit.Click += async (b, c) =>
+            btnSubmit.Click += async (sender, e) =>
             {
                 // With no network the submit stops. On cellular data the user chooses between
                 // saving locally and uploading now. On WiFi the upload starts straight away.
@@ -196,12 +196,12 @@ namespace SIMRegister
                 }
             };
 
-            btnSave.Click += (b, c) =>
+            btnSave.Click += (sender, e) =>
             {
                 btnSaveClicked();
             };
 
-            btnDelete.Click += (b, c) =>
+            btnDelete.Click += (sender, e) =>
             {
                 btnDeleteClicked();
             };
@@ -611,7 +611,7 @@ namespace SIMRegister
             simReg.imgSim = imgSimPath;
             simReg.imgFace = imgFacePath;
             simReg.imgIdentifier = imgIdentifierPath;
-            simReg.create_datetime = SharedData.Instance.getCurentTimestamp();
+            simReg.create_datetime = SharedData.Instance.getCurrentTimestamp();
 
             int checkExisted = SqliteHelper.Instance.checkSimExisted(simReg);
             if (checkExisted > 0)
@@ -842,7 +842,7 @@ namespace SIMRegister
 
             if (myIDFile.Exists())
             {
-                myIDitmap = Android.Graphics.BitmapFactory.DecodeFile(myIDFile.AbsolutePath, options);
+                myIDBitmap = Android.Graphics.BitmapFactory.DecodeFile(myIDFile.AbsolutePath, options);
             }
 
             this.RunOnUiThread(() =>
@@ -861,11 +861,11 @@ namespace SIMRegister
                     imgFaceView.LayoutParameters.Height = (int)(myFaceBitmap.Height / imageRatio);
                 }
 
-                if (myIDitmap != null)
+                if (myIDBitmap != null)
                 {
-                    imgIdentifierView.SetImageBitmap(myIDitmap);
-                    float imageRatio = (float)myIDitmap.Width / imgIdentifierView.Width;
-                    imgIdentifierView.LayoutParameters.Height = (int)(myIDitmap.Height / imageRatio);
+                    imgIdentifierView.SetImageBitmap(myIDBitmap);
+                    float imageRatio = (float)myIDBitmap.Width / imgIdentifierView.Width;
+                    imgIdentifierView.LayoutParameters.Height = (int)(myIDBitmap.Height / imageRatio);
                 }
             });
         }
@@ -1369,9 +1369,9 @@ namespace SIMRegister
                 image.Compress(Bitmap.CompressFormat.Jpeg, 50, stream);
                 image.Recycle();
                 byte[] myArray = stream.ToArray();
-                var c2 = new ByteArrayContent(myArray);
-                c2.Headers.ContentType = MediaTypeHeaderValue.Parse("application/octet-stream");
-                c2.Headers.ContentDisposition = new ContentDispositionHeaderValue(
+                var simContent = new ByteArrayContent(myArray);
+                simContent.Headers.ContentType = MediaTypeHeaderValue.Parse("application/octet-stream");
+                simContent.Headers.ContentDisposition = new ContentDispositionHeaderValue(
                 "form-data")
                 {
                     Name = "sim_img",
@@ -1380,67 +1380,67 @@ namespace SIMRegister
                 // A fixed multipart boundary. It must not occur inside any part's bytes.
                 var boundary = "---8d0f01e6b3b5dafaaadaada";
                 var multipartContent = new System.Net.Http.MultipartFormDataContent(boundary);
-                multipartContent.Add(c2);
+                multipartContent.Add(simContent);
 
                 var imageFace = await Android.Graphics.BitmapFactory.DecodeFileAsync(imgFacePath, options);
                 imageFace.Compress(Bitmap.CompressFormat.Jpeg, 100, streamFace);
                 imageFace.Recycle();
                 byte[] myArrayFace = streamFace.ToArray();
-                var c2Face = new ByteArrayContent(myArrayFace);
-                c2Face.Headers.ContentType = MediaTypeHeaderValue.Parse("application/octet-stream");
-                c2Face.Headers.ContentDisposition = new ContentDispositionHeaderValue(
+                var faceContent = new ByteArrayContent(myArrayFace);
+                faceContent.Headers.ContentType = MediaTypeHeaderValue.Parse("application/octet-stream");
+                faceContent.Headers.ContentDisposition = new ContentDispositionHeaderValue(
                                     "form-data")
                 {
                     Name = "subs_img",
                     FileName = System.IO.Path.GetFileName(imgFacePath)
                 };
-                multipartContent.Add(c2Face);
+                multipartContent.Add(faceContent);
 
                 var imageIdentifier = await Android.Graphics.BitmapFactory.DecodeFileAsync(imgIdentifierPath, options);
                 imageIdentifier.Compress(Bitmap.CompressFormat.Jpeg, 100, streamId);
                 imageIdentifier.Recycle();
                 byte[] myArrayId = streamId.ToArray();
-                var c2Id = new ByteArrayContent(myArrayId);
-                c2Id.Headers.ContentType = MediaTypeHeaderValue.Parse("application/octet-stream");
-                c2Id.Headers.ContentDisposition = new ContentDispositionHeaderValue(
+                var idContent = new ByteArrayContent(myArrayId);
+                idContent.Headers.ContentType = MediaTypeHeaderValue.Parse("application/octet-stream");
+                idContent.Headers.ContentDisposition = new ContentDispositionHeaderValue(
                                             "form-data")
                 {
                     Name = "id_img",
                     FileName = System.IO.Path.GetFileName(imgIdentifierPath)
                 };
 
-                multipartContent.Add(c2Id);
+                multipartContent.Add(idContent);
 
                 var phoneStr = editPhonenumber.Text.Replace(" ", System.String.Empty);
-                var stringContent2 = new StringContent(phoneStr);
-                multipartContent.Add(stringContent2, "msisdn");
+                var msisdnContent = new StringContent(phoneStr);
+                multipartContent.Add(msisdnContent, "msisdn");
 
                 var telcoStr = SharedData.Instance.getTelcoName(telcomName);
                 var usernameStr = SharedData.Instance.getUsernameWithTelco(telcoStr);
-                var userNameStr = System.String.Format("{0}_{1}", telcoStr, usernameStr);
-                var token_key = SharedData.Instance.getTokenKeyWithUsername(userNameStr);
+                var dealerID = System.String.Format("{0}_{1}", telcoStr, usernameStr);
+                var token_key = SharedData.Instance.getTokenKeyWithUsername(dealerID);
                 // The access token travels as a header on the multipart content, not on the
                 // HttpClient.
                 multipartContent.Headers.Add("access_token", token_key);
 
-                var stringContent3 = new StringContent(editSurName.Text);
-                multipartContent.Add(stringContent3, "lastname");
+                var lastnameContent = new StringContent(editSurName.Text);
+                multipartContent.Add(lastnameContent, "lastname");
 
-                var stringContent4 = new StringContent(editFirstName.Text);
-                multipartContent.Add(stringContent4, "firstname");
+                var firstnameContent = new StringContent(editFirstName.Text);
+                multipartContent.Add(firstnameContent, "firstname");
 
-                var stringContent5 = new StringContent("android");
-                multipartContent.Add(stringContent5, "source");
+                var sourceContent = new StringContent("android");
+                multipartContent.Add(sourceContent, "source");
 
                 if (SharedData.Instance.isOldSim == false)
                 {
-                    var stringContent1 = new StringContent("new");
-                    multipartContent.Add(stringContent1, "sim_type");
+                    var simTypeContent = new StringContent("new");
+                    multipartContent.Add(simTypeContent, "sim_type");
                 }
                 else
                 {
-                    var stringContent1 = new StringContent("old");
-                    multipartContent.Add(stringContent1, "sim_type");
+                    var simTypeContent = new StringContent("old");
+                    multipartContent.Add(simTypeContent, "sim_type");
                 }
 
                 using var httpClient = new HttpClient();
@@ -1472,23 +1472,23 @@ namespace SIMRegister
         public async Task<string> checkExistedSIM(string msisdn)
         {
             SharedData.Instance.showLoadingIndicatorWithMessage(this, this.Resources.GetText(Resource.String.uploading));
-            string APIpPath = System.String.Format("{0}{1}/{2}", SharedData.server_link, SharedData.api_check_exist, msisdn);
-            HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(new System.Uri(APIpPath));
+            string apiPath = System.String.Format("{0}{1}/{2}", SharedData.server_link, SharedData.api_check_exist, msisdn);
+            HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(new System.Uri(apiPath));
             webRequest.ContentType = "application/json";
             webRequest.Method = "GET";
 
             var telcoStr = SharedData.Instance.getTelcoName(telcomName);
             var usernameStr = SharedData.Instance.getUsernameWithTelco(telcoStr);
-            var userNameStr = System.String.Format("{0}_{1}", telcoStr, usernameStr);
-            var token_key = SharedData.Instance.getTokenKeyWithUsername(userNameStr);
+            var dealerID = System.String.Format("{0}_{1}", telcoStr, usernameStr);
+            var token_key = SharedData.Instance.getTokenKeyWithUsername(dealerID);
             webRequest.Headers.Add("msisdn", msisdn);
             webRequest.Headers.Add("access_token", token_key);
 
             try
             {
-                using (var twitpicResponse = await webRequest.GetResponseAsync())
+                using (var response = await webRequest.GetResponseAsync())
                 {
-                    using (var reader = new StreamReader(twitpicResponse.GetResponseStream()))
+                    using (var reader = new StreamReader(response.GetResponseStream()))
                     {
                         var res = reader.ReadToEnd();
                         SharedData.Instance.dismissLoadingIndicator();

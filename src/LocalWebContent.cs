@@ -22,14 +22,14 @@ namespace SIMRegister
 
             webContentType = (LOCALWEBCONTENT_TYPE)Intent.GetIntExtra("WebContentType", 0);
 
-            WebView webtest = FindViewById<WebView>(Resource.Id.webview_res);
+            WebView webView = FindViewById<WebView>(Resource.Id.webview_res);
             // Any value other than WEB_TYPE_ABOUT, including a missing extra, would load help. A
             // missing extra reads as 0, which is About.
             if(webContentType == LOCALWEBCONTENT_TYPE.WEB_TYPE_ABOUT)
             {
-                webtest.LoadUrl("file:///android_asset/simreg_about.html");
+                webView.LoadUrl("file:///android_asset/simreg_about.html");
             }else{
-                webtest.LoadUrl("file:///android_asset/simreg_help.html");
+                webView.LoadUrl("file:///android_asset/simreg_help.html");
             }
         }
     }

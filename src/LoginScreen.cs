@@ -88,7 +88,7 @@ namespace SIMRegister
             // The stored user name is replaced before the request, so it changes even when the
             // login then fails.
             SharedData.Instance.clearUsernameWithTelco(telcoNameStr);
-            SharedData.Instance.saveUserame(editUsername.Text, telcoNameStr);
+            SharedData.Instance.saveUsername(editUsername.Text, telcoNameStr);
             string loginUrl = $"{SharedData.server_link}{SharedData.api_login}";
             JToken jsonData = await RequestLongAsync(loginUrl);
             // The indicator is dismissed before any result check; RequestLongAsync returns null
@@ -214,7 +214,7 @@ namespace SIMRegister
             SharedData.Instance.showLoadingIndicatorWithMessage(this, "Login");
             string telcoNameStr = SharedData.Instance.getTelcoName(telcomName);
             SharedData.Instance.clearUsernameWithTelco(telcoNameStr);
-            SharedData.Instance.saveUserame(editUsername.Text, telcoNameStr);
+            SharedData.Instance.saveUsername(editUsername.Text, telcoNameStr);
             string loginUrl = $"{SharedData.server_link}{SharedData.api_login}";
             JToken jsonData = await RequestLongAsync(loginUrl);
             SharedData.Instance.dismissLoadingIndicator();

@@ -52,8 +52,8 @@ namespace SIMRegister
             Button btn_lao_telecom = FindViewById<Button> (Resource.Id.btn_lao_telecom);
 
             // set default is lao, or the language saved by changeLanguage
-            Locale lao_lang = new Locale (SharedData.Instance.loadCurrentLang());
-            Resources.Configuration.SetLocale (lao_lang);
+            Locale saved_lang = new Locale (SharedData.Instance.loadCurrentLang());
+            Resources.Configuration.SetLocale (saved_lang);
             Resources.UpdateConfiguration (Resources.Configuration, Resources.DisplayMetrics);
 
             // BTN ETL clicked action
@@ -376,8 +376,8 @@ namespace SIMRegister
 
             string telcoName = SharedData.Instance.getTelcoName(telcomName);
             String username = SharedData.Instance.getUsernameWithTelco(telcoName);
-            String tokenKeyCombind = string.Format("{0}_{1}", telcoName, username);
-            String tokenKey = SharedData.Instance.getTokenKeyWithUsername(tokenKeyCombind);
+            String tokenKeyCombined = string.Format("{0}_{1}", telcoName, username);
+            String tokenKey = SharedData.Instance.getTokenKeyWithUsername(tokenKeyCombined);
 
             // The header value comes from the same operator_username key that
             // checkLoginStatusAsync checks. That check has already made sure the token is not

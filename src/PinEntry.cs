@@ -51,25 +51,25 @@ namespace SIMRegister
 
         void btnEnterClicked() {
             if (isCreateNew) {
-                String key1 = textPin.Text;
-                String key2 = textConfirm.Text;
-                if (key1.Length == 0 || key2.Length == 0 || key1.Length != 4 || key2.Length != 4) {
+                String pin = textPin.Text;
+                String pinConfirm = textConfirm.Text;
+                if (pin.Length == 0 || pinConfirm.Length == 0 || pin.Length != 4 || pinConfirm.Length != 4) {
                     Toast.MakeText(this, "Please enter PIN with 4 digits.", ToastLength.Short).Show();
                     return;
-                } else if (!key1.Equals(key2)) {
+                } else if (!pin.Equals(pinConfirm)) {
                     Toast.MakeText(this, "PIN and confirmation PIN do not match.", ToastLength.Short).Show();
                     return;
                 }
-                SharedData.Instance.saveAccessKey(key1);
+                SharedData.Instance.saveAccessKey(pin);
             } else {
-                String key1 = textPin.Text;
-                if (key1.Length == 0) {
+                String pin = textPin.Text;
+                if (pin.Length == 0) {
                     Toast.MakeText(this, "Please enter your PIN.", ToastLength.Short).Show();
                     return;
                 }
 
                 String accesskey = SharedData.Instance.getAccessKey();
-                if (!key1.Equals(accesskey)) {
+                if (!pin.Equals(accesskey)) {
                     Toast.MakeText(this, "PIN is not correct.", ToastLength.Short).Show();
                     return;
                 }

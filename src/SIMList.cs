@@ -43,7 +43,7 @@ namespace SIMRegister
             }
 
             var button = this.FindViewById<Button> (Resource.Id.btnSubmitList);
-            button.Click += (object b, EventArgs c) => {
+            button.Click += (object sender, EventArgs e) => {
                 NETWORK_TYPE networkType = SharedData.Instance.checkWifiConnection();
                 if (networkType == NETWORK_TYPE.NETWORK_LOST) {
                     showAlertWithContent(this.Resources.GetText(Resource.String.multiple_upload_no_wifi_message));
@@ -52,7 +52,7 @@ namespace SIMRegister
                     builder.SetMessage(this.Resources.GetText(Resource.String.multiple_upload_wifi_message));
 
                     builder.SetPositiveButton(this.Resources.GetText(Resource.String.OKButtonTitle), (senderAlert, args) => {
-                        this.btnSubmitListClickedAsync();
+                        this.btnSubmitListClicked();
                     });
 
                     builder.SetNegativeButton(this.Resources.GetText(Resource.String.CancelButtonTitle), (senderAlert, args) => {
@@ -61,7 +61,7 @@ namespace SIMRegister
                     dialog.Show();
 
                 } else if (networkType == NETWORK_TYPE.NETWORK_WIFI) {
-                    this.btnSubmitListClickedAsync ();
+                    this.btnSubmitListClicked ();
                 }
             };
             button.SetText (Resource.String.Submit_now);
@@ -106,7 +106,7 @@ namespace SIMRegister
                 this.Finish();
         }
 
-        void btnSubmitListClickedAsync() {
+        void btnSubmitListClicked() {
             SharedData.Instance.showLoadingIndicatorWithMessage (this, this.Resources.GetText (Resource.String.multiple_uploading_message));
 
             int currentOrder = 0;
@@ -185,7 +185,7 @@ namespace SIMRegister
         public async System.Threading.Tasks.Task<String> UploadPhotosAsync(SimRegDAO simData) {
 
             try {
-                String apiLogin = String.Format("{0}{1}/{2}", SharedData.server_link, SharedData.api_upload, simData.simid);
+                String apiUpload = String.Format("{0}{1}/{2}", SharedData.server_link, SharedData.api_upload, simData.simid);
                 using (var stream = new MemoryStream())
                 using (var streamFace = new MemoryStream())
                 using (var streamId = new MemoryStream()) {
@@ -233,8 +233,8 @@ namespace SIMRegister
                     };
                     multipartContent.Add(contentId);
     
-                    String numberWithoutWhileSpace = simData.simid.Replace (" ", String.Empty);
-                    StringContent stringContent = new StringContent(numberWithoutWhileSpace);
+                    String numberWithoutWhiteSpace = simData.simid.Replace (" ", String.Empty);
+                    StringContent stringContent = new StringContent(numberWithoutWhiteSpace);
                     multipartContent.Add(stringContent, "msisdn");
 
 					String telCoName = SharedData.Instance.getTelcoName(telcomName);
@@ -244,26 +244,26 @@ namespace SIMRegister
                     String token = SharedData.Instance.getTokenKeyWithUsername (simRegKey);
                     multipartContent.Headers.Add("access_token", token);
 
-                    StringContent dealerName = new StringContent(simData.surname);
-                    multipartContent.Add(dealerName, "lastname");
+                    StringContent lastname = new StringContent(simData.surname);
+                    multipartContent.Add(lastname, "lastname");
 
-                    StringContent dealerSurname = new StringContent(simData.firstname);
-                    multipartContent.Add(dealerSurname, "firstname");
+                    StringContent firstname = new StringContent(simData.firstname);
+                    multipartContent.Add(firstname, "firstname");
 
                     StringContent sourceString = new StringContent("android");
                     multipartContent.Add(sourceString, "source");
 
                     if (simData.isSimOld == 0) {
-                        StringContent isNewSim = new StringContent("new");
-                        multipartContent.Add(isNewSim, "sim_type");
+                        StringContent simType = new StringContent("new");
+                        multipartContent.Add(simType, "sim_type");
                     } else {
-                        StringContent isOldSim = new StringContent ("old");
-                        multipartContent.Add(isOldSim, "sim_type");
+                        StringContent simType = new StringContent ("old");
+                        multipartContent.Add(simType, "sim_type");
                     }
 
                     using var httpClient = new HttpClient();
                     httpClient.Timeout = new TimeSpan (0, 0, 60);
-                    using var uploadResponse = await httpClient.PostAsync(apiLogin, multipartContent);
+                    using var uploadResponse = await httpClient.PostAsync(apiUpload, multipartContent);
 
                     if (uploadResponse.IsSuccessStatusCode) {
                         String serverResponse = await uploadResponse.Content.ReadAsStringAsync ();

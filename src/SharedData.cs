@@ -93,7 +93,7 @@ namespace SIMRegister
 
 
         //--------------------------------------------------start saved username
-        public void saveUserame(String name, String telco) {
+        public void saveUsername(String name, String telco) {
             mPrefsEditor.PutString (telco, name);
             mPrefsEditor.Commit();
         }
@@ -231,7 +231,7 @@ namespace SIMRegister
         }
 
         //--------------------for timezone
-        public long getCurentTimestamp() {
+        public long getCurrentTimestamp() {
             DateTime currentTime = DateTime.Now;
             long unixTime = (long) ToUnixTimeStamp (currentTime);
             return unixTime; 

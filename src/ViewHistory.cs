@@ -81,8 +81,8 @@ namespace SIMRegister
 
         private async Task loadHistoryDataAsync()
         {
-            string urlToken = String.Format("{0}{1}", SharedData.server_link, SharedData.api_history);
-            var jsonObj = await RequestLongAsync(urlToken);
+            string urlHistory = String.Format("{0}{1}", SharedData.server_link, SharedData.api_history);
+            var jsonObj = await RequestLongAsync(urlHistory);
             // The indicator is dismissed before parsing, on both the success path and the failure
             // path.
             SharedData.Instance.dismissLoadingIndicator();
