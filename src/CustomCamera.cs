@@ -247,7 +247,7 @@ namespace SIMRegister
 
             // If the request is denied, OnRequestPermissionsResult shows a notice and closes the
             // screen.
-            if (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.WriteExternalStorage) != (int)Permission.Granted)
+            if (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.WriteExternalStorage) != Permission.Granted)
             {
                 // Storage permission has not been granted yet.
                 RequestWriteStoragePermission();
@@ -447,8 +447,6 @@ namespace SIMRegister
                         // on a 1080 pixel screen gives scaleX = 2.8.
                         float scaleX = (float)rotatedBitmap.Width / deviceWidth;
                         float scaleY = (float)rotatedBitmap.Height / deviceHeight;
-
-                        var p = camera.GetParameters();
 
                         int statusBarHeight = 0;
                         int resourceId = this.Resources.GetIdentifier("status_bar_height", "dimen", "android");
@@ -901,8 +899,6 @@ namespace SIMRegister
                     camera.SetPreviewDisplay(surfaceHolder);
                     camera.StartPreview();
                     previewing = true;
-
-                    var parameters = camera.GetParameters();
 
                     setCamTitle();
                 }

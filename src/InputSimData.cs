@@ -395,7 +395,7 @@ namespace SIMRegister
                     bool phoneFound = false;
                     for (int i = 0; i < textBoxBlocks.Size(); ++i)
                     {
-                        Java.Lang.Object item = (Java.Lang.Object)textBoxBlocks.Get(textBoxBlocks.KeyAt(i));
+                        Java.Lang.Object item = textBoxBlocks.Get(textBoxBlocks.KeyAt(i));
                         TextBlock textBlock = item as TextBlock;
                         if (textBlock != null)
                         {
@@ -1368,8 +1368,7 @@ namespace SIMRegister
                 // The SIM photo uses JPEG quality 50, while the face and ID photos below use 100.
                 image.Compress(Bitmap.CompressFormat.Jpeg, 50, stream);
                 image.Recycle();
-                byte[] myArray = stream.ToArray();
-                var simContent = new ByteArrayContent(myArray);
+                var simContent = new ByteArrayContent(stream.ToArray());
                 simContent.Headers.ContentType = MediaTypeHeaderValue.Parse("application/octet-stream");
                 simContent.Headers.ContentDisposition = new ContentDispositionHeaderValue(
                 "form-data")
@@ -1385,8 +1384,7 @@ namespace SIMRegister
                 var imageFace = await Android.Graphics.BitmapFactory.DecodeFileAsync(imgFacePath, options);
                 imageFace.Compress(Bitmap.CompressFormat.Jpeg, 100, streamFace);
                 imageFace.Recycle();
-                byte[] myArrayFace = streamFace.ToArray();
-                var faceContent = new ByteArrayContent(myArrayFace);
+                var faceContent = new ByteArrayContent(streamFace.ToArray());
                 faceContent.Headers.ContentType = MediaTypeHeaderValue.Parse("application/octet-stream");
                 faceContent.Headers.ContentDisposition = new ContentDispositionHeaderValue(
                                     "form-data")
@@ -1399,8 +1397,7 @@ namespace SIMRegister
                 var imageIdentifier = await Android.Graphics.BitmapFactory.DecodeFileAsync(imgIdentifierPath, options);
                 imageIdentifier.Compress(Bitmap.CompressFormat.Jpeg, 100, streamId);
                 imageIdentifier.Recycle();
-                byte[] myArrayId = streamId.ToArray();
-                var idContent = new ByteArrayContent(myArrayId);
+                var idContent = new ByteArrayContent(streamId.ToArray());
                 idContent.Headers.ContentType = MediaTypeHeaderValue.Parse("application/octet-stream");
                 idContent.Headers.ContentDisposition = new ContentDispositionHeaderValue(
                                             "form-data")

@@ -31,14 +31,13 @@ namespace SIMRegister
             SetContentView(Resource.Layout.login_screen);
             // A missing "TelComName" extra falls back to 0, so the screen then acts for whichever
             // operator the enum maps to 0.
-            telcomName = (TELCOMNAME)Int32.Parse(Intent.GetIntExtra("TelComName", 0).ToString());
+            telcomName = (TELCOMNAME)Intent.GetIntExtra("TelComName", 0);
             imgImage = FindViewById<ImageView>(Resource.Id.imgTelCom);
             editUsername = FindViewById<EditText>(Resource.Id.editUsername);
             editPass = FindViewById<EditText>(Resource.Id.editPass);
 
-            SharedData SplashDataInstance = SharedData.Instance;
-            String telcoName = SplashDataInstance.getTelcoName(telcomName);
-            string username = SplashDataInstance.getUsernameWithTelco(telcoName);
+            String telcoName = SharedData.Instance.getTelcoName(telcomName);
+            string username = SharedData.Instance.getUsernameWithTelco(telcoName);
             editUsername.Text = username;
 
             TextView textEmScreen = FindViewById<TextView>(Resource.Id.textEmScreen);

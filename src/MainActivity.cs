@@ -61,7 +61,7 @@ namespace SIMRegister
                 // Without storage access the click only asks for permission. The dealer has to tap
                 // the operator again once access is granted, because the permission result does
                 // not resume the click.
-                if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != (int)Permission.Granted) {
+                if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Permission.Granted) {
                     // can not access external storage 
                     RequestWriteStoragePermission();
                 } else {
@@ -86,7 +86,7 @@ namespace SIMRegister
 
             // BTN beeline clicked action
             btn_beeline.Click += (sender, e) => {
-                if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != (int)Permission.Granted) {
+                if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Permission.Granted) {
                     // can not access external storage 
                     RequestWriteStoragePermission();
                 } else {
@@ -104,7 +104,7 @@ namespace SIMRegister
 
             // BTN Unitel clicked action
             btn_unitel.Click += (sender, e) => {
-                if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != (int)Permission.Granted) {
+                if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Permission.Granted) {
                     // can not access external storage 
                     RequestWriteStoragePermission();
                 } else {
@@ -122,7 +122,7 @@ namespace SIMRegister
 
             // BTN Lao Telecom clicked action
             btn_lao_telecom.Click += (sender, e) => {
-                if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != (int)Permission.Granted) {
+                if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Permission.Granted) {
                     // can not access external storage 
                     RequestWriteStoragePermission();
                 } else {
@@ -150,7 +150,7 @@ namespace SIMRegister
                 
             // Asks for storage access on first start, so the operator buttons usually find it
             // already granted.
-            if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != (int)Permission.Granted) {
+            if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Permission.Granted) {
                 // can not access external storage 
                 RequestWriteStoragePermission();
             }
@@ -352,7 +352,7 @@ namespace SIMRegister
         private void startCamera()
         {
             //Check if camera permission has been granted
-            if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.Camera) != (int)Permission.Granted) {
+            if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.Camera) != Permission.Granted) {
                 //Camera permission has not been granted.
                 RequestCameraPermission();
             } else {

@@ -109,7 +109,6 @@ namespace SIMRegister
         void btnSubmitListClicked() {
             SharedData.Instance.showLoadingIndicatorWithMessage (this, this.Resources.GetText (Resource.String.multiple_uploading_message));
 
-            int currentOrder = 0;
             int numberChecked = 0;
             List<SimRegDAO> simsListToBeUploaded = new List<SimRegDAO>();
             foreach (SimRegDAO simData in this.simsList) {
@@ -126,8 +125,7 @@ namespace SIMRegister
             if (order < total) {
                 SimRegDAO simData = simsList[order];
 
-                String message = "";
-                message = String.Format(String.Format ("{0} {1}/{2}", this.Resources.GetText (Resource.String.multiple_uploading_message), order + 1, total));
+                String message = String.Format ("{0} {1}/{2}", this.Resources.GetText (Resource.String.multiple_uploading_message), order + 1, total);
 
                 SharedData.Instance.updateProgressMessage (message);
 
@@ -195,9 +193,7 @@ namespace SIMRegister
                     var bitmapSim = await BitmapFactory.DecodeFileAsync(simData.imgSim, options);
                     bitmapSim.Compress (Bitmap.CompressFormat.Jpeg, 50, stream);
                     bitmapSim.Recycle ();
-                    var dataSim = stream.ToArray ();
-
-                    var contentSim = new ByteArrayContent(dataSim);
+                    var contentSim = new ByteArrayContent(stream.ToArray ());
                     contentSim.Headers.ContentType = MediaTypeHeaderValue.Parse ("application/octet-stream");
                     contentSim.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") {
                         Name = "sim_img",
@@ -210,9 +206,7 @@ namespace SIMRegister
                     var bitmapFace = await BitmapFactory.DecodeFileAsync(simData.imgFace, options);
                     bitmapFace.Compress (Bitmap.CompressFormat.Jpeg, 100, streamFace);
                     bitmapFace.Recycle ();
-                    var dataFace = streamFace.ToArray ();
-
-                    var contentFace = new ByteArrayContent(dataFace);
+                    var contentFace = new ByteArrayContent(streamFace.ToArray ());
                     contentFace.Headers.ContentType = MediaTypeHeaderValue.Parse ("application/octet-stream");
                     contentFace.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") {
                         Name = "subs_img",
@@ -223,9 +217,7 @@ namespace SIMRegister
                     var bitmapId = await BitmapFactory.DecodeFileAsync(simData.imgIdentifier, options);
                     bitmapId.Compress (Bitmap.CompressFormat.Jpeg, 100, streamId);
                     bitmapId.Recycle ();
-                    var dataId = streamId.ToArray ();
-
-                    var contentId = new ByteArrayContent(dataId);
+                    var contentId = new ByteArrayContent(streamId.ToArray ());
                     contentId.Headers.ContentType = MediaTypeHeaderValue.Parse ("application/octet-stream");
                     contentId.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") {
                         Name = "id_img",

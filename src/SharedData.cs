@@ -240,7 +240,6 @@ namespace SIMRegister
         public double ToUnixTimeStamp(DateTime dtime){
             return (dtime-new DateTime(1970,1,1,0,0,0).ToLocalTime()).TotalSeconds; }
         public DateTime FromUnixTimeStamp(long unixTimeStamp){
-            DateTime dt= new DateTime(1970,1,1,0,0,0);
             DateTime mydate=new DateTime(1970,1,1,0,0,0);
             mydate=mydate.AddSeconds(unixTimeStamp);
             return mydate.ToLocalTime();
