@@ -550,7 +550,7 @@ namespace SIMRegister
                             deleteFileAtPath(imgFacePath);
                             deleteFileAtPath(imgIdentifierPath);
                         }
-                        AlertDialog.Builder alert = new AlertDialog.Builder(this,3);
+                        AlertDialog.Builder alert = new AlertDialog.Builder(this,AlertDialog.ThemeHoloLight);
                         string nameStr = System.String.Format("{0} {1}" ,this.editFirstName.Text , this.editSurName.Text);
                         string content = this.Resources.GetText(Resource.String.complete_submit_contents);
                         content = System.String.Format(content, nameStr, this.editPhonenumber.Text);

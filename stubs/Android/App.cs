@@ -117,6 +117,8 @@ namespace Android.App
         internal readonly Dictionary<string, (string text, EventHandler<DialogClickEventArgs> handler)> buttons =
             new Dictionary<string, (string, EventHandler<DialogClickEventArgs>)>();
 
+        public const int ThemeHoloLight = 3;
+
         protected AlertDialog(Context context) : base(context) { }
 
         internal bool Press(string which)
