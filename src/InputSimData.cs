@@ -483,7 +483,7 @@ namespace SIMRegister
                 return;
             }
 
-            if (verifySurnameAndLastname(editSurName.Text, editFirstName.Text) == false)
+            if (verifySurnameAndFirstname(editSurName.Text, editFirstName.Text) == false)
             {
                 return;
             }
@@ -584,7 +584,7 @@ namespace SIMRegister
                 return;
             }
 
-            if (verifySurnameAndLastname(editSurName.Text, editFirstName.Text) == false)
+            if (verifySurnameAndFirstname(editSurName.Text, editFirstName.Text) == false)
             {
                 return;
             }
@@ -740,7 +740,7 @@ namespace SIMRegister
         /// the content error first. Each name needs at least 2 characters. Only the first failure
         /// is shown, and focus moves to that field.
         /// </summary>
-        private bool verifySurnameAndLastname(string surname, string first)
+        private bool verifySurnameAndFirstname(string surname, string first)
         {
             bool ret = true;
             if(this.checkNumericText(surname) == false)

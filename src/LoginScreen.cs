@@ -20,7 +20,7 @@ namespace SIMRegister
     {
         public TELCOMNAME telcomName;
         public SELECTED_FUNCTION selectedFunction;
-        ImageView imgImage;
+        ImageView imgTelCom;
         EditText editUsername, editPass;
 
         protected override void OnCreate(Bundle savedInstanceState)
@@ -32,7 +32,7 @@ namespace SIMRegister
             // A missing "TelComName" extra falls back to 0, so the screen then acts for whichever
             // operator the enum maps to 0.
             telcomName = (TELCOMNAME)Intent.GetIntExtra("TelComName", 0);
-            imgImage = FindViewById<ImageView>(Resource.Id.imgTelCom);
+            imgTelCom = FindViewById<ImageView>(Resource.Id.imgTelCom);
             editUsername = FindViewById<EditText>(Resource.Id.editUsername);
             editPass = FindViewById<EditText>(Resource.Id.editPass);
 
@@ -49,19 +49,19 @@ namespace SIMRegister
             // layout default.
             if (telcomName.Equals(TELCOMNAME.TELCOMNAME_ETL))
             {
-                imgImage.SetImageResource((Resource.Drawable.etl));
+                imgTelCom.SetImageResource(Resource.Drawable.etl);
             }
             else if (telcomName.Equals(TELCOMNAME.TELCOMNAME_BEELINE))
             {
-                imgImage.SetImageResource((Resource.Drawable.beeline));
+                imgTelCom.SetImageResource(Resource.Drawable.beeline);
             }
             else if (telcomName.Equals(TELCOMNAME.TELCOMNAME_UNITEL))
             {
-                imgImage.SetImageResource((Resource.Drawable.unitel));
+                imgTelCom.SetImageResource(Resource.Drawable.unitel);
             }
             else if (telcomName.Equals(TELCOMNAME.TELCOMNAME_LAOTELCOM))
             {
-                imgImage.SetImageResource((Resource.Drawable.laotel));
+                imgTelCom.SetImageResource(Resource.Drawable.laotel);
             }
             // The handler is async void in effect, so an exception thrown after the await is not
             // observed by any caller.
