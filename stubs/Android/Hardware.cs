@@ -71,6 +71,8 @@ namespace Android.Hardware
                     var sensor = Bitmap.CreateBitmap(seen, 0, 0, seen.Width, seen.Height, matrix, false);
                     var data = new MemoryStream();
                     sensor.Compress(Bitmap.CompressFormat.Jpeg, quality, data);
+                    seen.Recycle();
+                    sensor.Recycle();
                     Device.Post(() =>
                     {
                         shutter?.OnShutter();
